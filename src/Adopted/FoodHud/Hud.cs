@@ -1,0 +1,87 @@
+using ZalraRia.Larder;
+using HarmonyLib;
+using System;
+using TMPro;
+using UnityEngine;
+using Settings=ZalraRia.Larder.Runtime.Adopted.FeastMaster.Settings;
+
+namespace ZalraRia.Larder.Runtime.Adopted.FoodHud
+{
+    [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateHealth))]
+    public static class HideHealthNumberPatch
+    {
+        public static bool Prepare()
+        {
+            return FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideHealthNumber);
+        }
+        public static void Removed()
+        {
+            HudNumbers.ShowAgain(x => x.m_healthText);
+        }
+        [HarmonyPostfix]
+        public static void Postfix(Hud __instance)
+        {
+            HudNumbers.Show(__instance.m_healthText, !FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideHealthNumber));
+        }
+    }
+    
+    [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateStamina))]
+    public static class HideStaminaNumberPatch
+    {
+        public static bool Prepare()
+        {
+            return FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideStaminaNumber);
+        }
+        public static void Removed()
+        {
+            HudNumbers.ShowAgain(x => x.m_staminaText);
+        }
+        [HarmonyPostfix]
+        public static void Postfix(Hud __instance)
+        {
+            HudNumbers.Show(__instance.m_staminaText, !FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideStaminaNumber));
+        }
+    }
+    
+    [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateEitr))]
+    public static class HideEitrNumberPatch
+    {
+        public static bool Prepare()
+        {
+            return FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideEitrNumber);
+        }
+        public static void Removed()
+        {
+            HudNumbers.ShowAgain(x => x.m_eitrText);
+        }
+        [HarmonyPostfix]
+        public static void Postfix(Hud __instance)
+        {
+            HudNumbers.Show(__instance.m_eitrText, !FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideEitrNumber));
+        }
+    }
+    
+    public static class HudNumbers
+    {
+        public static void Show(TMP_Text text, bool show)
+        {
+            if (text == null)
+            {
+                return;
+            }
+            var game = text.gameObject;
+            if (game.activeSelf!=show)
+            {
+                game.SetActive(show);
+            }
+        }
+
+        public static void ShowAgain(Func<Hud, TMP_Text> text)
+        {
+            if (Hud.instance != null)
+            {
+                Show(text(Hud.instance), true);
+            }
+        }
+    }
+}
