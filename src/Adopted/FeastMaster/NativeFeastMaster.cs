@@ -156,6 +156,8 @@ public static class NativeFeastMaster
     if (type == typeof(EatAgainPatch) ||
         type == typeof(FoodSlotsCanEatPatch))
       return Active("Eating") || EatAnything;
+    if (type == typeof(PlayerFoodDegradationPatch))
+      return Active("Eating") || EndlessFood;
     return !groups.TryGetValue(type, out var module) ||
            Active(module);
   }

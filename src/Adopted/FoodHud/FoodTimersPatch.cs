@@ -30,7 +30,7 @@ public static class FoodTimersPatch
   public static void Postfix(Hud __instance, Player player)
   {
     FoodTimers foodTimers = NativeFeastMaster.Value<FoodTimers>(Settings.FoodTimersMode);
-    if (foodTimers == FoodTimers.AsVanilla || __instance.m_foodTime == null)
+    if (foodTimers == FoodTimers.Vanilla || __instance.m_foodTime == null)
       return;
     // Clamped so more foods than timer widgets can never index past the array.
     int count = Mathf.Min(player.GetFoods().Count, __instance.m_foodTime.Length);

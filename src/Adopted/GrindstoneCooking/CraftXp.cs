@@ -1,4 +1,3 @@
-using Crucible.Core;
 using HarmonyLib;
 
 namespace ZalraRia.Larder.Runtime.Adopted.GrindstoneCooking;

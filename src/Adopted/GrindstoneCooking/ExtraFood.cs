@@ -19,8 +19,8 @@ public static class ExtraFood
     // Saves the game's values first so Restore can put them back; returning default leaves Applied
     // false.
     State state = new() { Applied = true, Chance = gui.m_craftBonusChance, Amount = gui.m_craftBonusAmount };
-    // The setting is a percentage: 25 becomes 0.25, and anything above 100 clamps to 1.
-    gui.m_craftBonusChance = Mathf.Clamp01(KitchenSettings.ExtraFoodChance.Value / 100f);
+    // The same level-scaled chance the kitchen hover shows; anything above 1 clamps to 1.
+    gui.m_craftBonusChance = Mathf.Clamp01(Perks.ExtraFoodChance(CookLevel.Local()));
     gui.m_craftBonusAmount = Perks.ExtraFoodAmount;
     return state;
   }

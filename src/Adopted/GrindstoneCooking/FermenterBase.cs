@@ -1,4 +1,3 @@
-using ZalraRia.Cyribex.Larder.Runtime.Value;
 using HarmonyLib;
 using UnityEngine;
 
