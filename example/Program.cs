@@ -23,6 +23,7 @@ public sealed class Sandbox : IDisposable
     public Fermenter Fermenter;
     public LarderPlugin Larder;
     readonly List<GameObject> objects = new();
+    ProductRegistration mantle;
 
     /// <summary>The world and the framework, then Larder (Awake, Start), then the local player's spawn.</summary>
     public static Sandbox Start(string configFolder, params string[] loadedPlugins)
@@ -109,6 +110,15 @@ public sealed class Sandbox : IDisposable
         }
     }
 
+    /// <summary>Plays the Mantle plug-in: its food slots are these inventory cells.</summary>
+    public void MantleFoodSlots(params (int x, int y)[] cells)
+    {
+        mantle?.Dispose();
+        mantle = Crucible.Plugin.Services.Register(new ProductMetadata("com.cyribex.mantle", "Mantle", new System.Version(1, 0), new System.Version(0, 1), new System.Version(0, 1), MultiplayerPolicy.AdminOnly, "Hearth"));
+        mantle.AddCapability("cyribex.mantle.foodslots", new System.Version(1, 0),
+            new Func<IReadOnlyList<Tuple<int, int>>>(() => cells.Select(cell => Tuple.Create(cell.x, cell.y)).ToList()));
+    }
+
     /// <summary>The lines of a capability that Larder registered with the framework.</summary>
     public T Capability<T>(string id) where T : class =>
         Crucible.Plugin.Services.Capabilities.TryResolve(id, new System.Version(1, 0), out T provider) ? provider : null;
@@ -121,6 +131,7 @@ public sealed class Sandbox : IDisposable
     public void Dispose()
     {
         if (Larder) UnityEngine.Object.Destroy(Larder);
+        mantle?.Dispose();
         foreach (var made in objects.AsEnumerable().Reverse())
             if (made) UnityEngine.Object.Destroy(made);
         ManualLogSource.Logged -= Logged;
@@ -134,6 +145,7 @@ public static class Program
     {
         string folder = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "larder-example-" + Guid.NewGuid().ToString("N"));
         var sandbox = Sandbox.Start(folder);
+        sandbox.MantleFoodSlots((0, 0));
         sandbox.Frames(300);
         Console.WriteLine("== What Larder logged");
         foreach (var line in sandbox.Log.Where(line => line.Contains("Larder"))) Console.WriteLine(line);
