@@ -42,9 +42,10 @@ public sealed class Sandbox : IDisposable
         var cooked = s.Item("CookedMeat", 40, 30, 0, 1200);
         s.Item("Honey", 8, 35, 0, 900);
         s.Item("MeadBaseTasty", 0, 0, 0, 0);
-        s.Item("MeadTasty", 0, 0, 0, 0, new StatusEffect { m_name = "Tasty", m_ttl = 600, m_staminaRegenMultiplier = 1.5f });
+        s.Item("MeadTasty", 0, 0, 0, 0, new SE_Stats { m_name = "Tasty", m_ttl = 600, m_staminaRegenMultiplier = 1.5f });
         s.Station = s.Piece("piece_cookingstation").AddComponent<CookingStation>();
         s.Station.m_conversion.Add(new CookingStation.ItemConversion { m_from = raw, m_to = cooked, m_cookTime = 25 });
+        s.World.GetComponent<ZNetScene>().m_prefabs.Add(s.Station.gameObject);
         s.Fermenter = s.Piece("fermenter").AddComponent<Fermenter>();
         s.Fermenter.m_conversion.Add(new Fermenter.ItemConversion { m_from = s.Items.GetItemPrefab("MeadBaseTasty").GetComponent<ItemDrop>(), m_to = s.Items.GetItemPrefab("MeadTasty").GetComponent<ItemDrop>(), m_producedItems = 6 });
         foreach (var guid in loadedPlugins.Concat(new[] { "com.cyribex.crucible", "com.cyribex.crucible.ui", LarderPlugin.Guid }))

@@ -61,11 +61,10 @@ public sealed class StationAddReceipts
 
     /// <summary>
     /// Adds or replaces the receipt for the pair, drops the oldest ones beyond the limit, and
-    /// returns the text to store. An unreadable history is never overwritten.
+    /// returns the text to store.
     /// </summary>
     public string Record(long character, long sequence, bool committed)
     {
-        if (unreadable) throw new InvalidOperationException("Unreadable station receipts are kept as they are.");
         receipts.RemoveAll(r => r.Character == character && r.Sequence == sequence);
         receipts.Add((character, sequence, committed));
         while (receipts.Count > Kept)

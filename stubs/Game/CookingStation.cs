@@ -126,7 +126,8 @@ public class CookingStation : MonoBehaviour
     }
 
     // Takes the first done (or burnt) item off into the user's inventory, with the crafting bonus of
-    // the inventory screen; with nothing done, places a raw item from the user's inventory.
+    // the inventory screen, and raises the user's skill; with nothing done, places a raw item from
+    // the user's inventory.
     public bool OnInteract(Humanoid user, bool hold, bool alt)
     {
         if (hold || m_nview == null || !m_nview.IsValid())
@@ -146,6 +147,8 @@ public class CookingStation : MonoBehaviour
             if (user.GetInventory().AddItem(prefab, amount) == null)
                 return false;
             SetSlot(i, "", 0f, Status.NotDone, false);
+            if (user is Player player)
+                player.RaiseSkill(m_skill);
             return true;
         }
         ItemDrop.ItemData raw = FindCookableItem(user.GetInventory());

@@ -139,12 +139,11 @@ public class CookingRulesTests
     [InlineData("0,1,c")]
     [InlineData("7,-1,c")]
     [InlineData("7,1,c;")]
-    public void UnreadableReceiptsReadUnknownAndAreNotOverwritten(string text)
+    public void UnreadableReceiptsReadUnknown(string text)
     {
         var read = StationAddReceipts.Parse(text);
         Assert.Equal(StationAddDecision.Unknown, read.Check(7, 1));
         Assert.Equal(StationAddDecision.Unknown, read.Check(7, 2));
-        Assert.Throws<System.InvalidOperationException>(() => read.Record(7, 2, true));
     }
 
     [Theory]
