@@ -83,7 +83,7 @@ public class FeastMasterRulesTests : IDisposable
         }
     }
 
-    public static void Untouched() { }
+    internal static void Untouched() { }
 
     private static bool Installed(MethodBase method) =>
         Harmony.GetPatchInfo(method)?.Prefixes.Any(p => p.owner == Owner && p.PatchMethod.DeclaringType == typeof(EatAgainPatch)) == true;
