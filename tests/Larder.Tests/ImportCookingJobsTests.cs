@@ -151,6 +151,26 @@ public class ImportCookingJobsTests : SandboxTest
         Assert.Equal(0f, gui.m_craftBonusChance);
     }
 
+    [Fact]
+    public void StarredIngredientsCountForARecipeAndTheSkillPageAndIconShowOnlyWhileCookingIsActive()
+    {
+        var honey = World.Items.GetItemPrefab("Honey");
+        honey.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxQuality = 3;
+        var recipe = new Recipe { m_resources = new[] { new Piece.Requirement { m_resItem = honey.GetComponent<ItemDrop>(), m_amount = 2 } } };
+        var starred = honey.GetComponent<ItemDrop>().m_itemData.Clone();
+        starred.m_quality = 2; starred.m_stack = 2;
+        World.Player.GetInventory().AddItem(starred);
+        Assert.True(World.Player.HaveRequirementItems(recipe, false, 1, 1));
+        Assert.Equal(0, World.Player.GetInventory().CountItems("$item_honey", 1, true));
+        Assert.NotEmpty(CyribexSkills.PageLines(World.Player, Skills.SkillType.Cooking, 50));
+        Assert.NotNull(CyribexSkills.Icon(Skills.SkillType.Cooking));
+
+        World.Dispose();
+        Start("com.GrindstoneSkills");
+        Assert.Empty(CyribexSkills.PageLines(World.Player, Skills.SkillType.Cooking, 50));
+        Assert.Null(CyribexSkills.Icon(Skills.SkillType.Cooking));
+    }
+
     public override void Dispose()
     {
         Localization.instance = null;
