@@ -14,7 +14,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster;
 public static class PatchSwitch
 {
   /// <summary>
-  /// Types added by other namespaces; kept across Shutdown, because they are added once at start.
+  /// Types added by other namespaces, before Initialize; each start adds its own again.
   /// </summary>
   static readonly List<Type> added = new();
   static readonly List<Type> managed = new();
@@ -77,6 +77,7 @@ public static class PatchSwitch
     foreach (var type in installed.ToArray())
       Remove(type);
     managed.Clear();
+    added.Clear();
     harmony = null;
     dirty = false;
   }

@@ -21,7 +21,7 @@ public static class Perks
 
     public static int ExtraFoodAmount => Mathf.Max(1, KitchenSettings.ExtraFoodAmount.Value);
 
-    // Chances stay within 0..1 whatever the stored percentage.
+    // A negative stored percentage counts as 0.
     private static float Scaled(CookingSetting<float> percent, float level) =>
         CookLevel.Factor(level) * Mathf.Max(0f, percent.Value) / 100f;
 }
