@@ -37,6 +37,7 @@ public sealed class Sandbox : IDisposable
         s.World.AddComponent<ZNet>().m_world = new World { m_name = "Example", m_uid = 4242 };
         s.World.AddComponent<Game>();
         s.World.AddComponent<ZNetScene>();
+        s.World.AddComponent<ZoneSystem>();
         s.Items = s.World.AddComponent<ObjectDB>();
         var raw = s.Item("RawMeat", 0, 0, 0, 0);
         var cooked = s.Item("CookedMeat", 40, 30, 0, 1200);
@@ -44,9 +45,11 @@ public sealed class Sandbox : IDisposable
         s.Item("MeadBaseTasty", 0, 0, 0, 0);
         s.Item("MeadTasty", 0, 0, 0, 0, new SE_Stats { m_name = "Tasty", m_ttl = 600, m_staminaRegenMultiplier = 1.5f });
         s.Station = s.Piece("piece_cookingstation").AddComponent<CookingStation>();
+        s.Station.m_name = "$piece_cookingstation";
         s.Station.m_conversion.Add(new CookingStation.ItemConversion { m_from = raw, m_to = cooked, m_cookTime = 25 });
         s.World.GetComponent<ZNetScene>().m_prefabs.Add(s.Station.gameObject);
         s.Fermenter = s.Piece("fermenter").AddComponent<Fermenter>();
+        s.Fermenter.m_name = "$piece_fermenter";
         s.Fermenter.m_conversion.Add(new Fermenter.ItemConversion { m_from = s.Items.GetItemPrefab("MeadBaseTasty").GetComponent<ItemDrop>(), m_to = s.Items.GetItemPrefab("MeadTasty").GetComponent<ItemDrop>(), m_producedItems = 6 });
         foreach (var guid in loadedPlugins.Concat(new[] { "com.cyribex.crucible", "com.cyribex.crucible.ui", LarderPlugin.Guid }))
             Chainloader.PluginInfos[guid] = new PluginInfo { Metadata = new BepInPlugin(guid, guid, "1.0.0") };

@@ -102,7 +102,8 @@ public class ExertionJobsTests : SandboxTest
     [Fact]
     public void WorldRatesAndSkillGainFollowTheirSettings()
     {
-        var zones = World.Piece("_ZoneSystem").AddComponent<ZoneSystem>();
+        _ = World;
+        var zones = ZoneSystem.instance;
         zones.m_worldModifiers["StaminaRate"] = 1.5f;
         Set(Exertion, "Stamina Rate", 3f);
         Assert.Equal(3f, Game.m_staminaRate);
