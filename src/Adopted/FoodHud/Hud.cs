@@ -10,10 +10,16 @@ namespace ZalraRia.Larder.Runtime.Adopted.FoodHud
     [HarmonyPatch(typeof(Hud), nameof(Hud.UpdateHealth))]
     public static class HideHealthNumberPatch
     {
+        /// <summary>
+        /// The patch is skipped when the setting is off at patch time.
+        /// </summary>
         public static bool Prepare()
         {
             return FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideHealthNumber);
         }
+        /// <summary>
+        /// Makes the number visible again; nothing else here turns it back on.
+        /// </summary>
         public static void Removed()
         {
             HudNumbers.ShowAgain(x => x.m_healthText);
@@ -21,6 +27,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FoodHud
         [HarmonyPostfix]
         public static void Postfix(Hud __instance)
         {
+            // Reads the setting on each call, so turning it off at runtime shows the number again.
             HudNumbers.Show(__instance.m_healthText, !FeastMaster.NativeFeastMaster.Value<bool>(Settings.HideHealthNumber));
         }
     }
@@ -61,6 +68,10 @@ namespace ZalraRia.Larder.Runtime.Adopted.FoodHud
         }
     }
     
+    /// <summary>
+    /// Toggles the GameObject only when its state differs, so the postfix does not call SetActive on
+    /// every update.
+    /// </summary>
     public static class HudNumbers
     {
         public static void Show(TMP_Text text, bool show)
