@@ -160,7 +160,7 @@ namespace ZalraRia.Larder.Runtime {
           var result=Apply(preview,choices_)
 ;lines.Add("Applied "+result.Written+"; target backup: "+result.BackedUp);}}
       catch(Exception e){lines.Add("Import stopped: "+e.GetType().Name+": "+e.GetBaseException().Message);}
-      finally{previewFm.Value=applyFm.Value=previewGs.Value=applyGs.Value=false;Directory.CreateDirectory(Path.GetDirectoryName(ReportPath));File.WriteAllLines(ReportPath,lines);}}
+      finally{if(source=="FeastMaster")previewFm.Value=applyFm.Value=false;else previewGs.Value=applyGs.Value=false;Directory.CreateDirectory(Path.GetDirectoryName(ReportPath));File.WriteAllLines(ReportPath,lines);}}
     /// <summary>
     /// Files over 1 MiB are refused before hashing. A missing file gives the sentinel "missing"
     /// instead of a hash.
