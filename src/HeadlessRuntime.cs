@@ -201,7 +201,7 @@ public sealed class Plugin : BaseUnityPlugin {
     /// <summary>
     /// The cheat module needs both food and Cooking active, so it stops if either yields.
     /// </summary>
-    public static bool SteppedAside => foodsAside && cookingAside;
+    public static bool SteppedAside => foodsAside || cookingAside;
     public static bool RestDelaySteppedAside => restDelayAside;
     public static bool GameplayAvailable =>
         Ready && CyribexAuthority.ProductActive(Guid, out _);
