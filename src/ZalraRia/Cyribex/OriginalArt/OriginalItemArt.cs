@@ -50,6 +50,8 @@ static GameObject ModelCore(GameObject native,string prefab,ZNetScene scene){ Lo
     // switched off and the authored albedo, color, gloss, metallic and
     // emission values are carried over.
     var dress=new Dictionary<Material,Material>();
+    // A failed dressing destroys the template and its copies, so a retry leaves no orphan behind.
+    try{
     foreach(Renderer renderer in model.GetComponentsInChildren<Renderer>(true))
     renderer.sharedMaterials=renderer.sharedMaterials.Select(original=>{
         // Materials shared across renderers are rebuilt once, keeping sharing intact in the
@@ -81,6 +83,7 @@ static GameObject ModelCore(GameObject native,string prefab,ZNetScene scene){ Lo
         else if(m.HasProperty("_EmissionColor")){m.DisableKeyword("_EMISSION");m.SetColor("_EmissionColor",Color.black);}
         ownedMaterials.Add(m);dress.Add(original,m);return m;
     }).ToArray();
+    }catch{foreach(var copy in dress.Values){ownedMaterials.Remove(copy);UnityEngine.Object.Destroy(copy);}UnityEngine.Object.Destroy(model);throw;}
     models[asset]=model;return model;
 }
 /// <summary>
