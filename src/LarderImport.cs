@@ -9,7 +9,6 @@ using System.Threading;
 using BepInEx;
 using BepInEx.Configuration;
 using ZalraRia.Cyribex.Crucible;
-using ZalraRia.Larder.Runtime;
 namespace ZalraRia.Larder.Runtime {
   /// <summary>
   /// Copies settings from the FeastMaster and GrindstoneSkills config files into Larder's config

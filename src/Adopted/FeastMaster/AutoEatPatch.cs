@@ -1,4 +1,3 @@
-using ZalraRia.Larder.Runtime.Adopted.FeastMaster;
 using HarmonyLib;
 
 namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster;

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using BepInEx.Configuration;
-using ZalraRia.Larder.Runtime.Adopted.FeastMaster;
 using HarmonyLib;
 
 namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using ZalraRia.Larder.Runtime.Adopted.FeastMaster;
 using HarmonyLib;
 using ZalraRia.Cyribex.Crucible;
 

@@ -1,4 +1,3 @@
-using ZalraRia.Larder;
 using HarmonyLib;
 using System;
 using TMPro;
