@@ -20,16 +20,16 @@ internal static class FermenterAddReceive
         var view = barrel.m_nview;
         if (view == null || view.GetZDO() == null) return;
         // Guards against registering the same handler twice on one view.
-        if (view.m_functions.ContainsKey(StringExtensionMethods.GetStableHashCode("larder_AddBase"))) return;
+        if (view.m_functions.ContainsKey(StringExtensionMethods.GetStableHashCode(Keys.RpcAddBase))) return;
 
-        view.Register<ZPackage>("larder_AddBase", (long sender, ZPackage package) =>
+        view.Register<ZPackage>(Keys.RpcAddBase, (long sender, ZPackage package) =>
             Receive(barrel, sender, package));
-        NativeCooking.RememberRpc(view, "larder_AddBase");
+        NativeCooking.RememberRpc(view, Keys.RpcAddBase);
     }
 
     private static void Receive(Fermenter fermenter, long sender, ZPackage package)
     {
-        NativeCooking.Run("larder_AddBase", () => AddBase(fermenter, sender, package));
+        NativeCooking.Run(Keys.RpcAddBase, () => AddBase(fermenter, sender, package));
     }
 
     private static void AddBase(Fermenter fermenter, long sender, ZPackage package)
@@ -90,11 +90,11 @@ internal static class FermenterAddReceive
 
 internal static class FermenterBase
 {
-    private static readonly int LevelHash = StringExtensionMethods.GetStableHashCode("larder_base_level");
+    private static readonly int LevelHash = StringExtensionMethods.GetStableHashCode(Keys.BaseLevel);
 
     public static float GetLevel(ZDO zdo)
     {
-        return zdo is null ? 0f : Sanitize(Keys.ReadFloat(zdo, "larder_base_level", 0f));
+        return zdo is null ? 0f : Sanitize(Keys.ReadFloat(zdo, Keys.BaseLevel, 0f));
     }
 
     public static void Write(ZDO zdo, float level)
@@ -103,7 +103,7 @@ internal static class FermenterBase
 
         level = Sanitize(level);
         // An unchanged value is not set again.
-        if (Keys.ReadFloat(zdo, "larder_base_level", 0f) != level)
+        if (Keys.ReadFloat(zdo, Keys.BaseLevel, 0f) != level)
             zdo.Set(LevelHash, level);
     }
 
