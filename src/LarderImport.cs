@@ -42,7 +42,7 @@ namespace ZalraRia.Larder.Runtime {
     /// refuses to run unless the conversion framework has made a target backup, and it only accepts
     /// a LarderImportPreview.
     /// </summary>
-    private void Register(string source,string guid,string id)=>registrations.Add(CyribexConversion.Register(new ConversionRegistration(id,"com.cyribex.larder",guid,source,()=>!disposed&&File.Exists(SourcePath(source)),()=>Preview(source),(document,resolutions,backups)=>{if(!backups)throw new InvalidOperationException("Larder import requires a target backup.");return Apply(document as LarderImportPreview??throw new ArgumentException("Wrong Larder preview."),resolutions);})));
+    private void Register(string source,string guid,string id)=>registrations.Add(CyribexConversion.Register(new ConversionRegistration(id,Plugin.Guid,guid,source,()=>!disposed&&File.Exists(SourcePath(source)),()=>Preview(source),(document,resolutions,backups)=>{if(!backups)throw new InvalidOperationException("Larder import requires a target backup.");return Apply(document as LarderImportPreview??throw new ArgumentException("Wrong Larder preview."),resolutions);})));
     /// <summary>
     /// Only the two known sources are allowed, so the name cannot form an arbitrary path. For
     /// example, "FeastMaster" resolves to "com.FeastMaster.cfg" in the config folder.
@@ -144,7 +144,7 @@ namespace ZalraRia.Larder.Runtime {
       if(document.Generation!=ZalraRia.Cyribex.Crucible.Plugin.Session.Generation || document.SourceSha256!=FileHash(SourcePath(document.Source)) || document.TargetSha256!=TargetHash())throw new InvalidOperationException("Source, target or session changed; preview again.");
       // Every target must be a Larder-owned setting whose decision allows a local change without a
       // server amendment. Otherwise the whole apply is refused before anything is written.
-      foreach(var value in document.Values){if(!CyribexConfig.TryGetMetadata(config[config.Keys.Single(k=>k.Section+"."+k.Key==value.TargetId)],out var metadata)||metadata.ProductId!="com.cyribex.larder"||!metadata.Decision.Allowed||metadata.Decision.RequiresServerAmendment)throw new InvalidOperationException("Import target is locked or has no owning amendment path: "+value.TargetId);}}
+      foreach(var value in document.Values){if(!CyribexConfig.TryGetMetadata(config[config.Keys.Single(k=>k.Section+"."+k.Key==value.TargetId)],out var metadata)||metadata.ProductId!=Plugin.Guid||!metadata.Decision.Allowed||metadata.Decision.RequiresServerAmendment)throw new InvalidOperationException("Import target is locked or has no owning amendment path: "+value.TargetId);}}
     public ConversionResult Apply(LarderImportPreview document,IReadOnlyDictionary<string,string> sourceChoices)
     {Admission(document);if(document.Errors.Count!=0)throw new ArgumentException(string.Join("; ",document.Errors));return document.Converter.Apply(document.Preview,new Target(this,document),sourceChoices,null);}
     /// <summary>
@@ -195,7 +195,7 @@ namespace ZalraRia.Larder.Runtime {
       Func<object[]> help,
       Func<string> label=null)
     {
-      return new ConfigPresentation<float>("com.cyribex.larder",(_,language)=>{
+      return new ConfigPresentation<float>(Plugin.Guid,(_,language)=>{
         var translations=LarderText.Translations;
         // Returning null for English or before translations load leaves the default texts in
         // place.

@@ -73,7 +73,7 @@ public static class NativeFeastMaster
   /// <summary>
   /// Index-aligned with gainSkills and gainSettings; all three must keep the same length and order.
   /// </summary>
-  static readonly SkillModifier[] gains = new SkillModifier[5];
+  static readonly SkillModifier[] gains = new SkillModifier[gainSkills.Length];
   static Harmony harmony;
   static bool running;
   static Func<string, bool> active;
@@ -121,7 +121,7 @@ public static class NativeFeastMaster
       return Active("Cheats") &&
              CyribexConfig.Effective(
                cheat,
-               "com.cyribex.larder",
+               Plugin.Guid,
                ConfigScope.MasterOnly,
                false,
                true);
@@ -288,7 +288,7 @@ public static class NativeFeastMaster
       }
       else if (gains[index] is null)
         gains[index] = CyribexSkills.AddModifier(
-          "com.cyribex.larder",
+          Plugin.Guid,
           gainSkills[index],
           SkillModifierKind.Multiplier,
           value);

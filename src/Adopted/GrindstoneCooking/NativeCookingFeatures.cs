@@ -34,8 +34,8 @@ namespace ZalraRia.Larder.Runtime.Adopted.GrindstoneCooking
 			Shutdown();
 			log = logger;
 			data = new Harmony("com.cyribex.larder.cooking.features");
-			experience = CyribexSkills.RegisterExperience("com.cyribex.larder", (Skills.SkillType)105, XpScaling.Apply);
-			page = CyribexSkills.RegisterPage("com.cyribex.larder", (Skills.SkillType)105, (player, level) =>
+			experience = CyribexSkills.RegisterExperience(Plugin.Guid, CookLevel.Skill, XpScaling.Apply);
+			page = CyribexSkills.RegisterPage(Plugin.Guid, CookLevel.Skill, (player, level) =>
 			{
 				// The page stays registered, but it yields no lines while cooking is inactive.
 				if (!NativeCooking.Active)
@@ -71,7 +71,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.GrindstoneCooking
 			uiOn = active && CyribexHeadless.AllowsUi;
 			if (uiOn && icon == null)
 			{
-				icon = CyribexSkills.RegisterIcon("com.cyribex.larder", (Skills.SkillType)105, Icon);
+				icon = CyribexSkills.RegisterIcon(Plugin.Guid, CookLevel.Skill, Icon);
 			}
 			else if (!uiOn && icon != null)
 			{
