@@ -58,16 +58,16 @@ namespace ZalraRia.Larder.Runtime {
       var rules=new List<ConversionRule>();var converted=new List<KeyValuePair<string,string>>();var errors=new List<string>();var changes=new List<string>();
       // Keys from the reader carry a "Source." prefix. Keys without it are skipped, and the prefix
       // is removed before matching.
-      foreach(var source_entry in entries){if(!source_entry.Key.StartsWith(source+".",StringComparison.Ordinal))continue;
+      foreach(var entry in entries){if(!entry.Key.StartsWith(source+".",StringComparison.Ordinal))continue;
         // Take(2) is enough to tell "none", "one" and "ambiguous" apart without scanning every
         // match.
-        var raw=source_entry.Key.Substring(source.Length+1); var target=config.Keys.Where(d=>Matches(source,raw,d)).Take(2).ToArray();
-        if(target.Length>1){errors.Add(source_entry.Key+": ambiguous bound target.");continue;}
+        var raw=entry.Key.Substring(source.Length+1); var target=config.Keys.Where(d=>Matches(source,raw,d)).Take(2).ToArray();
+        if(target.Length>1){errors.Add(entry.Key+": ambiguous bound target.");continue;}
         // An entry with no Larder target is still passed on unchanged, so the converter's preview
         // can report it.
-        if(target.Length==0){converted.Add(source_entry);continue;}
+        if(target.Length==0){converted.Add(entry);continue;}
         var definition=config[target[0]]; string value;
-        try{value=source_entry.Value;
+        try{value=entry.Value;
             // FM stored stamina regen amount per 10; Larder stores it per point.
             if(raw.EndsWith(".Regen Per 10 Extra Stamina",StringComparison.Ordinal))
               value=(float.Parse(value,CultureInfo.InvariantCulture)/10f).ToString("R",CultureInfo.InvariantCulture);
@@ -77,10 +77,10 @@ namespace ZalraRia.Larder.Runtime {
             // The value is clamped to the target's acceptable range, and the change is reported if
             // it was rescaled or clamped. For example, a source value of 25 with a 0–10 range is
             // listed as "25 → 10".
-            var accepted=definition.Description.AcceptableValues?.Clamp(v)??v; var normalized=accepted is string s?s:Convert.ToString(accepted,CultureInfo.InvariantCulture);if(value!=source_entry.Value || !Equals(v,accepted))changes.Add(source_entry.Key+": "+source_entry.Value+" → "+normalized);
+            var accepted=definition.Description.AcceptableValues?.Clamp(v)??v; var normalized=accepted is string s?s:Convert.ToString(accepted,CultureInfo.InvariantCulture);if(value!=entry.Value || !Equals(v,accepted))changes.Add(entry.Key+": "+entry.Value+" → "+normalized);
             // A failure on one entry is recorded as an error and the loop continues. Apply later
             // refuses any preview that has errors.
-            rules.Add(new ConversionRule(source_entry.Key,target[0].Section+"."+target[0].Key,definition.SettingType.Name,definition.SettingType.IsEnum?string.Join(",",Enum.GetNames(definition.SettingType)):"",false,false));converted.Add(new KeyValuePair<string,string>(source_entry.Key,normalized));}catch(Exception e){errors.Add(source_entry.Key+": "+e.GetBaseException().Message);}}
+            rules.Add(new ConversionRule(entry.Key,target[0].Section+"."+target[0].Key,definition.SettingType.Name,definition.SettingType.IsEnum?string.Join(",",Enum.GetNames(definition.SettingType)):"",false,false));converted.Add(new KeyValuePair<string,string>(entry.Key,normalized));}catch(Exception e){errors.Add(entry.Key+": "+e.GetBaseException().Message);}}
       var mapping=new ConversionMapping(1,source,TargetSchema(),rules);var converter=new ConfigConverter(mapping);
       // The source hash, target hash and session generation are stored so Admission can detect any
       // drift between preview and apply. The generation is 0 when the session is not ready.
@@ -155,8 +155,8 @@ namespace ZalraRia.Larder.Runtime {
     private void Run(string source,bool write){var lines=new List<string>();try{var preview=Preview(source);lines.Add(preview.ToString());
         // Parts without "=" or with an empty key are skipped. A repeated key makes Add throw,
         // which stops the run and is written to the report.
-        if(write){var choices_=new Dictionary<string,string>(StringComparer.Ordinal);foreach(var part in choices.Value.Split(';')){int i=part.IndexOf('=');if(i>0)choices_.Add(part.Substring(0,i).Trim(),part.Substring(i+1).Trim());}
-          var result=Apply(preview,choices_)
+        if(write){var chosen=new Dictionary<string,string>(StringComparer.Ordinal);foreach(var part in choices.Value.Split(';')){int i=part.IndexOf('=');if(i>0)chosen.Add(part.Substring(0,i).Trim(),part.Substring(i+1).Trim());}
+          var result=Apply(preview,chosen)
 ;lines.Add("Applied "+result.Written+"; target backup: "+result.BackedUp);}}
       catch(Exception e){lines.Add("Import stopped: "+e.GetType().Name+": "+e.GetBaseException().Message);}
       finally{if(source=="FeastMaster")previewFm.Value=applyFm.Value=false;else previewGs.Value=applyGs.Value=false;Directory.CreateDirectory(Path.GetDirectoryName(ReportPath));File.WriteAllLines(ReportPath,lines);}}

@@ -81,15 +81,15 @@ namespace ZalraRia.Larder.Runtime
         // Accepts 1 to 5 cells. Any out-of-range, null or duplicate cell rejects the whole answer
         // instead of trimming it.
         if(answer==null || answer.Count==0 || answer.Count>5)return false;
-        var checked_=new List<Tuple<int,int>>(answer.Count);
+        var accepted=new List<Tuple<int,int>>(answer.Count);
         foreach(var cell in answer)
         {
           if(cell==null || cell.Item1<0 || cell.Item1>=inventory.GetWidth() ||
              cell.Item2<0 || cell.Item2>=inventory.GetHeight() ||
-             checked_.Contains(cell))return false;
-          checked_.Add(cell);
+             accepted.Contains(cell))return false;
+          accepted.Add(cell);
         }
-        cells=checked_;return true;
+        cells=accepted;return true;
       }
       catch
       {

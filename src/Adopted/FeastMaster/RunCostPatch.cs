@@ -277,10 +277,10 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster
         {
             // When blocked regeneration is allowed, attacking, dodging and wall running no longer
             // stop it, and the full rate is used.
-            var strictBlock = SafeStamina.AllowsBlockedRegeneration(player);
+            var blockedRegenAllowed = SafeStamina.AllowsBlockedRegeneration(player);
             if (player.InIntro() ||
                 player.IsTeleporting() ||
-                (!strictBlock &&
+                (!blockedRegenAllowed &&
                  (player.InAttack() ||
                   player.InDodge() ||
                   player.m_wallRunning)))
@@ -288,7 +288,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster
                 return;
             }
 
-            var fraction = strictBlock ? 1f : RegenFraction(player);
+            var fraction = blockedRegenAllowed ? 1f : RegenFraction(player);
             if (fraction <= 0f)
             {
                 return;

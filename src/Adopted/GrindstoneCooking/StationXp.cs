@@ -49,8 +49,8 @@ public static class StationXp
 
     private static ItemDrop.ItemData Output(CookingStation station, ItemDrop.ItemData raw)
     {
-        var from = raw.m_dropPrefab == null ? null : station.GetItemConversion(raw.m_dropPrefab.name)?.m_to;
-        return from == null ? null : from.m_itemData;
+        var to = raw.m_dropPrefab == null ? null : station.GetItemConversion(raw.m_dropPrefab.name)?.m_to;
+        return to == null ? null : to.m_itemData;
     }
 
     private static ItemDrop.ItemData ItemData(string prefabName)
