@@ -13,8 +13,7 @@ public static class CookClock
 
         // Speed must be above zero.
         var raw = (cookTime - cooked) / speed;
-        var used = elapsed <= raw ? cooked + elapsed * speed : cookTime + (elapsed - raw) * burn;
-        return used;
+        return elapsed <= raw ? cooked + elapsed * speed : cookTime + (elapsed - raw) * burn;
     }
 
     public static bool IsVanilla(float speed, float extraBurn)

@@ -66,7 +66,7 @@ static GameObject ModelCore(GameObject native,string prefab,ZNetScene scene){ Lo
             targetPart=NativeBaseMaterial(targetItem);
         }
         // The copy gets the "MW_" prefix and is tracked so Shutdown can destroy it.
-        Material copy=new(targetPart){name="MW_"+original.name};Material m=copy;
+        Material m=new(targetPart){name="MW_"+original.name};
         if(m.HasProperty("_MainTex"))m.SetTexture("_MainTex",original.mainTexture);
         if(m.HasProperty("_Color"))m.SetColor("_Color",original.color);m.mainTextureScale=Vector2.one;m.mainTextureOffset=Vector2.zero;
         // Normal, metallic-gloss, emission and style maps inherited from the native base would not
