@@ -48,7 +48,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster
         }
     }
 
-    [HarmonyPatch(typeof(global::Character), nameof(global::Character.Jump))]
+    [HarmonyPatch(typeof(Character), nameof(Character.Jump))]
     public static class JumpCostPatch
     {
         public static bool Prepare() => Customized.Any(
@@ -58,7 +58,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster
 
         [HarmonyPrefix]
         public static void Prefix(
-            global::Character __instance,
+            Character __instance,
             out ScaledFields __state)
         {
             // An out parameter must be assigned. Non-players keep their jump cost unchanged.
@@ -86,7 +86,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.FeastMaster
 
         [HarmonyFinalizer]
         public static void Finalizer(
-            global::Character __instance,
+            Character __instance,
             ScaledFields __state)
         {
             CostRules.Restore(
