@@ -184,7 +184,7 @@ namespace ZalraRia.Larder.Runtime.Adopted.GrindstoneCooking
 				if (lease.View.TryGetTarget(out ZNetView view) && view != null
 					&& view.m_functions.TryGetValue(lease.Hash, out RoutedMethodBase method)
 					&& lease.Handler.TryGetTarget(out object registered)
-					&& (object)method == registered)
+					&& method == registered)
 				{
 					view.m_functions.Remove(lease.Hash);
 				}
