@@ -79,10 +79,10 @@ namespace ZalraRia.Larder.Runtime.Adopted.FoodHud
             {
                 return;
             }
-            var game = text.gameObject;
-            if (game.activeSelf!=show)
+            var gameObject = text.gameObject;
+            if (gameObject.activeSelf!=show)
             {
-                game.SetActive(show);
+                gameObject.SetActive(show);
             }
         }
 

@@ -57,16 +57,16 @@ static GameObject ModelCore(GameObject native,string prefab,ZNetScene scene){ Lo
         // Materials shared across renderers are rebuilt once, keeping sharing intact in the
         // dressed model.
         if(dress.TryGetValue(original,out Material cached))return cached;
-        Material targetPart=nativeMaterial;
+        Material baseMaterial=nativeMaterial;
         // Bundle materials named in the catalog take their base from that native prefab instead;
         // the " (Instance)" suffix is stripped so instanced names still match.
         if(nativeMaterials.TryGetValue(original.name.Replace(" (Instance)",""),out string targetPrefab)){
             GameObject targetItem=scene?scene.GetPrefab(targetPrefab):null;
             if(targetItem==null&&ObjectDB.instance!=null)targetItem=ObjectDB.instance.GetItemPrefab(targetPrefab);
-            targetPart=NativeBaseMaterial(targetItem);
+            baseMaterial=NativeBaseMaterial(targetItem);
         }
         // The copy gets the "MW_" prefix and is tracked so Shutdown can destroy it.
-        Material m=new(targetPart){name="MW_"+original.name};
+        Material m=new(baseMaterial){name="MW_"+original.name};
         if(m.HasProperty("_MainTex"))m.SetTexture("_MainTex",original.mainTexture);
         if(m.HasProperty("_Color"))m.SetColor("_Color",original.color);m.mainTextureScale=Vector2.one;m.mainTextureOffset=Vector2.zero;
         // Normal, metallic-gloss, emission and style maps inherited from the native base would not
